@@ -401,7 +401,7 @@ namespace Intel.Deployment.WindowsInstaller
                         }
                         else
                         {
-                            Log.WriteException("{0} table record {1} is null.", recordNum);
+                            Log.WriteException("{0} table record {1} is null.", Name, recordNum);
                         }
 
                         ++recordNum;
