@@ -1,7 +1,7 @@
 namespace Intel.Deployment.Bootstrapper.OLED
 {
     using System;
-    using Intel.Windows.Setup;
+    using Display = Intel.Deployment.Bootstrapper.Display;
     using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
     internal class CommandSettings : Intel.Deployment.Bootstrapper.CommandSettings

@@ -1,7 +1,5 @@
 namespace Intel.Deployment.Bootstrapper.OLED
 {
-    using Intel.Windows.Setup;
-
     /// <summary>
     /// Bootstrapper application for this product; it supplies its own command settings and text
     /// resources on top of the shared base.

@@ -221,7 +221,7 @@ namespace Intel.Deployment.Bootstrapper.RSTe
         protected override void VerifyAction()
         {
             // Cache and Compatibility are rejected before the base checks run.
-            if (Action == LaunchAction.Cache || Action == LaunchAction.Compatibility)
+            if (Action == IIFAction.Cache || Action == IIFAction.Compatibility)
             {
                 throw new NotImplementedException(string.Format("The '{0}' command functionality is not implemented in this product's installer.", Action));
             }

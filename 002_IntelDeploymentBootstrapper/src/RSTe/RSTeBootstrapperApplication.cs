@@ -19,9 +19,9 @@ namespace Intel.Deployment.Bootstrapper.RSTe
 
         protected override void InitializeStringResources()
         {
-            Bundle.Name = RSTe.Resource.ProductName;
+            Bundle.Name = VROC.Resource.ProductName;
 
-            ResourceStrings.AddResourceManager(RSTe.Resource.ResourceManager, true);
+            ResourceStrings.AddResourceManager(VROC.Resource.ResourceManager, true);
 
             // remove redundant no-reboot help text
             RemoveNoRestartHelpText();
@@ -54,14 +54,14 @@ namespace Intel.Deployment.Bootstrapper.RSTe
             {
                 if (CommandSettings.Display == Display.Full)
                 {
-                    if (CommandSettings.Action == LaunchAction.Install)
+                    if (CommandSettings.Action == Deployment.Bootstrapper.CommandSettings.IIFAction.Install)
                     {
                         int introViewIndex = GetIntroViewIndex();
                         // With no intro page the index is -1, so the warning becomes the first
                         // page.
                         Wizard.InsertView(introViewIndex + 1, new Intel.Deployment.Bootstrapper.RSTe.Views.WarningView("Warning_Install"));
                     }
-                    else if (CommandSettings.Action == LaunchAction.Uninstall)
+                    else if (CommandSettings.Action == Deployment.Bootstrapper.CommandSettings.IIFAction.Uninstall)
                     {
                         int introViewIndex = GetIntroViewIndex();
 

@@ -1,10 +1,11 @@
 using System.Windows;
+using Intel.Deployment.Bootstrapper.Attributes;
 using System.Windows.Controls;
 using Intel.Deployment.Bootstrapper.ViewModels;
 using Intel.Deployment.Bootstrapper.RSTe.ViewModels;
 using Intel.Deployment.Bootstrapper.Models;
 using Intel.Deployment.Bootstrapper.Views;
-using RseProperties = Intel.Deployment.Bootstrapper.RSTe.Resource;
+using RseProperties = Intel.Deployment.Bootstrapper.VROC.Resource;
 
 namespace Intel.Deployment.Bootstrapper.RSTe.Views
 {
