@@ -96,6 +96,8 @@ namespace BurnHost
                 else if (IsVariable(arg)) Variables[arg.Substring(0, arg.IndexOf('='))] = arg.Substring(arg.IndexOf('=') + 1);
                 else CommandLine.Add(arg);
             }
+            // A bundle always has its version: Burn reads it from the bundle itself.
+            if (!Variables.ContainsKey("WixBundleVersion")) throw new ArgumentException("The bundle's version is missing: give --version=V.");
         }
 
         static T Parse<T>(string value) { return (T)Enum.Parse(typeof(T), value, true); }
