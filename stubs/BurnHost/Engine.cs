@@ -48,8 +48,8 @@ namespace BurnHost
         /// <summary>The application's own arguments: what Burn doesn't take.</summary>
         public readonly List<string> CommandLine = new List<string>();
         public int ExitCode;
-        /// <summary>The AppDomain the application runs in.</summary>
-        public AppDomain Domain { get; private set; }
+        /// <summary>The log's lines, as written to standard output.</summary>
+        public readonly List<string> Lines = new List<string>();
 
         IBootstrapperApplication application;
         readonly ManualResetEvent quit = new ManualResetEvent(false);
@@ -120,8 +120,8 @@ namespace BurnHost
         {
             applicationFolder = Path.GetFullPath(applicationFolder);
             var setup = new AppDomainSetup { ApplicationBase = applicationFolder, ConfigurationFile = Path.Combine(applicationFolder, "BootstrapperCore.config") };
-            Domain = AppDomain.CreateDomain("BootstrapperApplication", null, setup);
-            var factory = (IBootstrapperApplicationFactory)Domain.CreateInstanceAndUnwrap("BootstrapperCore", typeof(BootstrapperApplicationFactory).FullName);
+            var domain = AppDomain.CreateDomain("BootstrapperApplication", null, setup);
+            var factory = (IBootstrapperApplicationFactory)domain.CreateInstanceAndUnwrap("BootstrapperCore", typeof(BootstrapperApplicationFactory).FullName);
 
             object command = new Command();
             SetField(command, "action", Action);
@@ -148,6 +148,7 @@ namespace BurnHost
 
         public void Log(LogLevel level, string message)
         {
+            lock (Lines) Lines.Add(message);
             Console.WriteLine("[{0}] {1}", level, message);
         }
 

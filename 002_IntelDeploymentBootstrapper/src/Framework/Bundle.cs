@@ -22,9 +22,13 @@ namespace Intel.Deployment.Bootstrapper
             return engine.StringVariables.Contains(name) ? engine.StringVariables[name] : null;
         }
 
+        /// <summary>
+        /// A null value clears the variable's text, as the blanked help switches are (Mono's marshalling of
+        /// the engine's strings takes no null).
+        /// </summary>
         public void SetString(string name, string value)
         {
-            engine.StringVariables[name] = value;
+            engine.StringVariables[name] = value ?? String.Empty;
         }
 
         /// <summary>
