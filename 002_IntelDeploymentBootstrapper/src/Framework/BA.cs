@@ -19,6 +19,7 @@ namespace Intel.Deployment.Bootstrapper
         // The window path's WPF objects, held as object, and touched only in methods that are not inlined,
         // so that a silent run loads no WPF assembly.
         private object window, dispatcher, wizard;
+        private IntPtr windowHandle;
 
         public static BA Current { get; private set; }
 
@@ -42,11 +43,12 @@ namespace Intel.Deployment.Bootstrapper
         }
 
         /// <summary>
-        /// Whether this run shows the window: in the full display, and in PassiveAtEnd.
+        /// Whether this run shows the window: in the full display, in PassiveAtEnd, and to show the pages
+        /// of a run with nothing to install.
         /// </summary>
         private bool HasWindow
         {
-            get { return CommandSettings.Display == Display.Full || CommandSettings.Display == Display.PassiveAtEnd; }
+            get { return CommandSettings.Display == Display.Full || CommandSettings.Display == Display.PassiveAtEnd || CommandSettings.NoInstall; }
         }
 
         protected override void Run()
@@ -112,6 +114,7 @@ namespace Intel.Deployment.Bootstrapper
             window = mainWindow;
             mainWindow.Closed += (sender, e) => Finish(exitCode);
             mainWindow.Show();
+            windowHandle = new System.Windows.Interop.WindowInteropHelper(mainWindow).Handle;
 
             if (CommandSettings.NoInstall)
             {
@@ -170,20 +173,14 @@ namespace Intel.Deployment.Bootstrapper
             Dispatcher.CheckAndInvoke(() => ((Views.MainWindow)window).ShowMessage(message));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private IntPtr GetWindowHandle()
-        {
-            return ((Views.MainWindow)window).Handle;
-        }
-
         public void Apply()
         {
-            Engine.Apply(window == null ? IntPtr.Zero : GetWindowHandle());
+            Engine.Apply(windowHandle);
         }
 
-        internal bool Elevate()
+        internal bool ElevateEngine()
         {
-            return Engine.Elevate(GetWindowHandle());
+            return Engine.Elevate(windowHandle);
         }
 
         #region Initialization

@@ -88,9 +88,12 @@ namespace Intel.Deployment.Bootstrapper
             set { SetString("WixBundleName", value); }
         }
 
+        /// <summary>
+        /// The folder the product installs to: the variable InstallFolder, empty while it is unset.
+        /// </summary>
         public string DefaultInstallFolder
         {
-            get { return GetStringOrNull("InstallFolder"); }
+            get { return GetStringOrNull("InstallFolder") ?? String.Empty; }
         }
 
         /// <summary>

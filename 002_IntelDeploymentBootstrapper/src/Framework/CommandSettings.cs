@@ -80,7 +80,10 @@ namespace Intel.Deployment.Bootstrapper
             Restart = Command.Restart;
 
             SetDefaultValues();
+            // GetCommandLineArgs, which the obsolete note points to, calls shell32.dll.
+#pragma warning disable 618
             CommandLineParser.Parse(this, Command.CommandLine);
+#pragma warning restore 618
             VerifyAction();
             VerifyDisplay();
             VerifyPostParseSettings();

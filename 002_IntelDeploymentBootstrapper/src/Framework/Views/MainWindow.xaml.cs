@@ -1,7 +1,5 @@
-using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using System.Windows.Interop;
 using Intel.Deployment.Bootstrapper.Models;
 
 namespace Intel.Deployment.Bootstrapper.Views
@@ -24,17 +22,16 @@ namespace Intel.Deployment.Bootstrapper.Views
             Title = BA.Current.Bundle.Name;
             BackButton.Content = ResourceStrings.GetString("Button_Back");
             wizard.PropertyChanged += (sender, e) => UpdateButtons();
-            wizard.Views.CollectionChanged += (sender, e) => PageList.ItemsSource = wizard.Views.Select(view => view.NoInstallViewName).ToList();
+            wizard.Views.CollectionChanged += (sender, e) =>
+            {
+                PageList.ItemsSource = wizard.Views.Select(view => view.NoInstallViewName).ToList();
+                UpdateButtons();
+            };
             if (BA.Current.CommandSettings.NoInstall)
             {
                 PageList.Visibility = Visibility.Visible;
             }
             UpdateButtons();
-        }
-
-        public System.IntPtr Handle
-        {
-            get { return new WindowInteropHelper(this).Handle; }
         }
 
         /// <summary>
@@ -75,7 +72,7 @@ namespace Intel.Deployment.Bootstrapper.Views
             var view = wizard.CurrentView;
             if (view.NextAction != null && !BA.Current.CommandSettings.NoInstall)
             {
-                if (view.NextActionRequiresElevation && !BA.Current.Elevate())
+                if (view.NextActionRequiresElevation && !BA.Current.ElevateEngine())
                 {
                     return;
                 }
