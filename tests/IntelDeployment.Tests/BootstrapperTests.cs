@@ -117,7 +117,7 @@ namespace Intel.Deployment.Tests
         /// <summary>Runs CAS's Entry update as the user nobody (not elevated), from a copy that nobody can read.</summary>
         static string CasEntryNotElevated(string ssdCount2)
         {
-            var copy = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var copy = Path.Combine("/tmp", Path.GetRandomFileName());
             foreach (var folder in new[] { "stubs/BurnHost/bin", "002_IntelDeploymentBootstrapper/bin/CAS" })
             {
                 Directory.CreateDirectory(Path.Combine(copy, Path.GetFileName(folder)));
