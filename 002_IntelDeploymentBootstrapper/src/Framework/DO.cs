@@ -25,14 +25,7 @@ namespace System.Windows
 
         public static void SetValueThreadSafe(this DependencyObject owner, DependencyProperty property, object value)
         {
-            if (owner.CheckAccess())
-            {
-                owner.SetValue(property, value);
-            }
-            else
-            {
-                owner.Dispatcher.Invoke(() => owner.SetValue(property, value));
-            }
+            Intel.Deployment.Bootstrapper.Helper.CheckAndInvoke(owner.Dispatcher, () => owner.SetValue(property, value));
         }
     }
 }
