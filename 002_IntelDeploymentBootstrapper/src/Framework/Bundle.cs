@@ -75,9 +75,10 @@ namespace Intel.Deployment.Bootstrapper
         public Dictionary<string, string> GetStringIndexedDictionary(string prefix)
         {
             var variables = new Dictionary<string, string>();
-            for (int index = 1; GetStringOrNull(prefix + "_" + index) != null; index++)
+            string value;
+            for (int index = 1; (value = GetStringOrNull(prefix + "_" + index)) != null; index++)
             {
-                variables.Add(prefix + "_" + index, GetStringOrNull(prefix + "_" + index));
+                variables.Add(prefix + "_" + index, value);
             }
             return variables;
         }

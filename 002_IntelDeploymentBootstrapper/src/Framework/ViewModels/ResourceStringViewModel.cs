@@ -29,9 +29,10 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
             get
             {
                 var paragraphs = new List<string>();
-                for (int index = 1; Identifier != null && ResourceStrings.GetString(Identifier + "_" + index) != null; index++)
+                string paragraph;
+                for (int index = 1; Identifier != null && (paragraph = ResourceStrings.GetString(Identifier + "_" + index)) != null; index++)
                 {
-                    paragraphs.Add(ResourceStrings.GetString(Identifier + "_" + index));
+                    paragraphs.Add(paragraph);
                 }
                 return paragraphs;
             }
