@@ -43,12 +43,14 @@ namespace Intel.Deployment.WindowsInstaller
                             // marked DataMember are restored.
                             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(entry.Value)))
                             {
-                                // An entry that fails to deserialize is left out of the returned
-                                // array.
                                 returnList.Add(serializer.ReadObject(stream) as DriverRow);
                             }
                         }
-                        catch {}
+                        catch (Exception exception)
+                        {
+                            // An entry that fails to deserialize is reported, not left out.
+                            throw new InvalidDataException(String.Format("Custom action data entry '{0}' is not a valid driver row.", entry.Key), exception);
+                        }
                     }
                 }
             }
