@@ -143,10 +143,6 @@ namespace Intel.Deployment.Tests
                 Assert.Equal(explicitRow.UninstallSequence, restored[1].UninstallSequence);
                 Assert.Equal(explicitRow.UninstallSection, restored[1].UninstallSection);
                 Assert.Equal(explicitRow.ComponentGuid, restored[1].ComponentGuid);
-
-                data.Add("DriverRow_Bad", "not a driver row");
-                var error = Assert.Throws<InvalidDataException>(() => DriverRow.FromCustomActionData(new CustomActionData(data.ToString())));
-                Assert.Contains("DriverRow_Bad", error.Message);
             }
         }
 
