@@ -375,13 +375,13 @@ namespace Intel.Deployment.WindowsInstaller
             Columns = sqlTable.Columns.Select(column => column.Name).Where(colName => !String.IsNullOrWhiteSpace(colName)).ToList();
             Rows = new List<TRow>();
 
-            using (View tileView = Database.OpenView("select * from `{0}`", Name))
+            using (View view = Database.OpenView("select * from `{0}`", Name))
             {
-                tileView.Execute();
+                view.Execute();
 
                 try
                 {
-                    foreach (Record record in tileView)
+                    foreach (Record record in view)
                     {
                         if (record != null)
                         {
@@ -409,7 +409,7 @@ namespace Intel.Deployment.WindowsInstaller
                 }
                 finally
                 {
-                    tileView.Close();
+                    view.Close();
                 }
             }
         }
