@@ -159,9 +159,9 @@ namespace Intel.Deployment.WindowsInstaller
             var installFlags = record["InstallFlags"] as int?;
             var uninstallFlags = record["UninstallFlags"] as int?;
             var customFlags = record["CustomFlags"] as int?;
-            InstallFlags = installFlags.HasValue ? (DriverPackageInstallFlags)installFlags : (DriverPackageInstallFlags)DefaultInstallFlags;
-            UninstallFlags = uninstallFlags.HasValue ? (DriverPackageInstallFlags)uninstallFlags : (DriverPackageInstallFlags)DefaultUninstallFlags;
-            CustomFlags = customFlags.HasValue ? (CustomDriverInstallFlags)customFlags : (CustomDriverInstallFlags)DefaultCustomFlags;
+            InstallFlags = installFlags.HasValue ? (DriverPackageInstallFlags)installFlags : DefaultInstallFlags;
+            UninstallFlags = uninstallFlags.HasValue ? (DriverPackageInstallFlags)uninstallFlags : DefaultUninstallFlags;
+            CustomFlags = customFlags.HasValue ? (CustomDriverInstallFlags)customFlags : DefaultCustomFlags;
             // Sequences must lie between 0 and 999 inclusive.
             InstallSequence = GetRequiredValidValue<int>("InstallSequence", record, value => value >= 0 && value <= 999);
             UninstallSequence = GetRequiredValidValue<int>("UninstallSequence", record, value => value >= 0 && value <= 999);

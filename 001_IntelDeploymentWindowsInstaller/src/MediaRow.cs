@@ -128,7 +128,7 @@ namespace Intel.Deployment.WindowsInstaller
             tempFileRows = tempFileRows ?? this.Files;
             // Rows whose Media is a different row are dropped, even when the caller passed them
             // in.
-            tempFileRows = tempFileRows.Where(row => ((Row)row.Media) == ((Row)this)).ToList();
+            tempFileRows = tempFileRows.Where(row => row.Media == this).ToList();
             Log.WriteLine("Extracting files:");
             tempFileRows.ForEach(row => Log.WriteLine("  {0}: {1} ({2})", row.Id, row.IntermediateFilePath, row.FileName));
             // Reading DecompressedFile extracts the cabinet here if that has not happened yet.

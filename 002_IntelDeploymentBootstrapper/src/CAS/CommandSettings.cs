@@ -28,7 +28,7 @@ namespace Intel.Deployment.Bootstrapper.CAS
             if (Action == IIFAction.UpdateReboot)
             {
                 // UpdateReboot is rejected outright, before any base validation runs.
-                throw new NotImplementedException(String.Format("The '{0}' command functionality is not implemented in this product's installer.", (IIFAction)IIFAction.UpdateReboot));
+                throw new NotImplementedException(String.Format("The '{0}' command functionality is not implemented in this product's installer.", IIFAction.UpdateReboot));
             }
             base.VerifyAction();
         }
