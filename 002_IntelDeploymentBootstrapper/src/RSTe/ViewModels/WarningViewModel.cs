@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using Intel.Deployment.Bootstrapper.ViewModels;
 using BAC = Intel.Deployment.Bootstrapper.CommandSettings;
-using WindowsLive = Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 
 namespace Intel.Deployment.Bootstrapper.RSTe.ViewModels

@@ -5,7 +5,6 @@ using Intel.Deployment.Bootstrapper.ViewModels;
 using Intel.Deployment.Bootstrapper.RSTe.ViewModels;
 using Intel.Deployment.Bootstrapper.Models;
 using Intel.Deployment.Bootstrapper.Views;
-using RseProperties = Intel.Deployment.Bootstrapper.VROC.Resource;
 
 namespace Intel.Deployment.Bootstrapper.RSTe.Views
 {
