@@ -35,7 +35,7 @@ namespace Intel.Deployment.Bootstrapper.CAS {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // The manifest name must match the embedded .resx resource path, otherwise
                     // every lookup fails at runtime.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Intel.Deployment.Bootstrapper.CAS.Resource.NEW_SRC.Resource", typeof(Resource).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Intel.Deployment.Bootstrapper.CAS.Resource", typeof(Resource).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -26,7 +26,7 @@ namespace Intel.Deployment.Bootstrapper.VROC {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if ((resourceMan == null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Intel.Deployment.Bootstrapper.VROC.Resource.NEW_SRC.Resource", typeof(Resource).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Intel.Deployment.Bootstrapper.VROC.Resource", typeof(Resource).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
