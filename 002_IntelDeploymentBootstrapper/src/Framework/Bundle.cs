@@ -50,9 +50,10 @@ namespace Intel.Deployment.Bootstrapper
         /// </summary>
         public bool GetBoolean(string name, bool defaultValue = false)
         {
+            string text = GetStringOrNull(name);
+            long number;
             bool value;
-            long? number = GetNumberOrNull(name);
-            return number.HasValue ? number != 0 : Boolean.TryParse(GetStringOrNull(name), out value) ? value : defaultValue;
+            return Int64.TryParse(text, out number) ? number != 0 : Boolean.TryParse(text, out value) ? value : defaultValue;
         }
 
         public void SetBoolean(string name, bool value)
